@@ -777,7 +777,7 @@ public class GameManager : MonoBehaviour
 
         // Read before the hold time is updated below, so this reflects the hold accumulated up to
         // the previous frame.
-        if (_holdTime > 0.5f)
+        if (_holdTime > 0.5f && _heavyBulletsList.Count > 0)
         {
             isHeavyBullet = true;
         }
@@ -821,9 +821,6 @@ public class GameManager : MonoBehaviour
             // frame.
             if (obj.TryGetComponent(out BubbleBehavior bubbleBehavior))
             {
-                // A heavy release with no stored heavy bubble still passes isHeavyBullet through
-                // to Setup below; only the red tint and the stored bubble removal depend on the
-                // list being non-empty.
                 if (isHeavyBullet && _heavyBulletsList.Count > 0)
                 {
                     Debug.Log("shot strong");

@@ -156,6 +156,58 @@ public class PlayTests
     }
 
     [Fact]
+    public void LongHoldFiresAHeavyBubbleOnlyWhileOneIsStored()
+    {
+        Random.InitState(11);
+        StartPlaying();
+        GameObject hard = GameObject.Find("Enemy");
+        Assert.StartsWith("enemy2_", hard.GetComponent<SpriteRenderer>().sprite.name);
+        Aim(hard);
+        Click();
+        GameScene.Play(3);
+        Assert.Equal("Score: <#5de381>200", Text("ScoreText"));
+        Assert.Single(All("HeavyBubble"));
+
+        GameScene.Play(3);
+        int enemies = All("Enemy").Length;
+        Assert.Equal(2, enemies);
+        GameObject bubble = HoldAndRelease();
+        Assert.Equal(0.55f, bubble.GetComponent<SpriteRenderer>().color.r);
+        Assert.Empty(All("HeavyBubble"));
+        PlayWhile(bubble);
+        Assert.Empty(All("Enemy"));
+        Assert.Equal("Score: <#5de381>400", Text("ScoreText"));
+
+        // With none stored, the same hold pops only the enemy it hits
+        GameScene.Play(3.5f);
+        GameObject other = All("Enemy").Last();
+        bubble = HoldAndRelease();
+        Assert.Equal(1, bubble.GetComponent<SpriteRenderer>().color.r);
+        PlayWhile(bubble);
+        Assert.True(other);
+        Assert.Equal("Score: <#5de381>500", Text("ScoreText"));
+    }
+
+    // A hold of 0.6 s released on the first enemy; returns the bubble fired
+    private static GameObject HoldAndRelease()
+    {
+        Input.SetMouseButton(0, true);
+        GameScene.Play(0.6f);
+        Aim(GameObject.Find("Enemy"));
+        Input.SetMouseButton(0, false);
+        Engine.Step(GameScene.FrameTime);
+        return GameObject.Find("Bubble");
+    }
+
+    private static void PlayWhile(GameObject obj)
+    {
+        for (int i = 0; i < 300 && obj; i++)
+        {
+            Engine.Step(GameScene.FrameTime);
+        }
+    }
+
+    [Fact]
     public void LosingTheLastHeartEndsTheGameAndKeepsTheRecord()
     {
         StartPlaying();
