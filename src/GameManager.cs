@@ -190,12 +190,6 @@ public class GameManager : MonoBehaviour
         }
         _heavyBubbleSprite = Resources.Load<Sprite>($"Sprites/Bubbles/heavyBubble");
 
-        // Each iterator instance can run only once; it ends when play starts and SetupMainMenu
-        // starts it again, so returning to the menu restarts an already finished iterator rather
-        // than replaying the animation.
-        _MainScreenBubbles1 = PlayingBubbles();
-        _MainScreenBubbles2 = PlayingBubbles2();
-
         SetupMainMenu();
     }
 
@@ -219,6 +213,7 @@ public class GameManager : MonoBehaviour
         Color targetColor = new Color(1, 0.795f, 0.984f, 0.231f);
         mainMenuImage.color = targetColor;
         mainMenuImage2.color = targetColor;
+        _canvas.transform.Find("MenuPanelBackground").GetComponent<Image>().color = new Color(0, 0, 0, 0.63f);
         
         _canvas.transform.Find("MenuPanel").gameObject.SetActive(true);
 
@@ -229,9 +224,8 @@ public class GameManager : MonoBehaviour
         // score
         
         _points = 0;
-        // Ammo is set to full, but the bullet icons hidden by earlier shots are only reactivated
-        // by Reloading.
-        _bullets = _maxBullets;
+        UpdatePointsText();
+        RefillBullets();
         
         _scoreTMP.gameObject.SetActive(false);
         _canvas.transform.Find("StartingText").gameObject.SetActive(false);
@@ -246,6 +240,10 @@ public class GameManager : MonoBehaviour
         _reloadTMP.text = "";
         _gameState = GameState.Waiting;
 
+        // Each iterator instance can run only once and ends when play starts, so each menu gets
+        // new ones.
+        _MainScreenBubbles1 = PlayingBubbles();
+        _MainScreenBubbles2 = PlayingBubbles2();
         StartCoroutine(_MainScreenBubbles1);
         StartCoroutine(_MainScreenBubbles2);
         _enemies = new List<GameObject>();
@@ -720,6 +718,14 @@ public class GameManager : MonoBehaviour
         
         yield return new WaitForSeconds(2f);
         
+        RefillBullets();
+        _reloading = false;
+        _reloadTMP.text = "";
+    }
+
+    // Shows every bullet icon again and fills the clip
+    private void RefillBullets()
+    {
         for (int i = 1; i <= _maxBullets; i++)
         {
             Transform bullet = _bulletsPanel.Find($"Bubble{i}");
@@ -730,9 +736,7 @@ public class GameManager : MonoBehaviour
             }
         }
 
-        _reloading = false;
         _bullets = _maxBullets;
-        _reloadTMP.text = "";
     }
 
 

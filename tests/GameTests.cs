@@ -4,17 +4,22 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class PlayTests
+// The scene and the engine's frames are shared by every test, so they run one at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class GameTests
 {
     private readonly GameManager _game = GameScene.Build();
 
     // Seed 1 spawns only EASY enemies for a while, the first two on Path1
-    public PlayTests()
+    public GameTests()
     {
         Random.InitState(1);
     }
 
     private static string Text(string name) => GameObject.Find(name).GetComponent<TMP_Text>().text;
+
+    private static string Sprite(string name) => GameObject.Find(name).GetComponent<Image>().sprite.name;
 
     private static GameObject[] All(string name) => Engine.ActiveObjects().Where(obj => obj.name == name).ToArray();
 
@@ -45,6 +50,70 @@ public class PlayTests
         Input.SetMouseButton(1, false);
     }
 
+    // A hold of 0.6 s released on the first enemy; returns the bubble fired
+    private static GameObject HoldAndRelease()
+    {
+        Input.SetMouseButton(0, true);
+        GameScene.Play(0.6f);
+        Aim(GameObject.Find("Enemy"));
+        Input.SetMouseButton(0, false);
+        Engine.Step(GameScene.FrameTime);
+        return GameObject.Find("Bubble");
+    }
+
+    private static void PlayWhile(GameObject obj)
+    {
+        for (int i = 0; i < 300 && obj; i++)
+        {
+            Engine.Step(GameScene.FrameTime);
+        }
+    }
+
+    [Fact]
+    public void StartUpShowsTheAnimatedMainMenu()
+    {
+        Assert.NotNull(GameObject.Find("RecordText"));
+        foreach (string hidden in new[] { "SpawnPositions", "Bullets", "ScoreText", "StartingText", "HealthPanel", "CreditsPanel", "BackButton" })
+        {
+            Assert.Null(GameObject.Find(hidden));
+        }
+        Assert.True(Camera.main.transform.position == new Vector3(-4.8f, -5.9f, -10));
+        Assert.Equal(12, Camera.main.orthographicSize);
+
+        Assert.Equal("screen_1", Sprite("MainMenu"));
+        Assert.Equal("bubble_1", Sprite("MainMenu2"));
+        GameScene.Play(0.1f);
+        Assert.Equal("screen_2", Sprite("MainMenu"));
+        GameScene.Play(0.05f);
+        Assert.Equal("bubble_2", Sprite("MainMenu2"));
+    }
+
+    [Fact]
+    public void CreditsGlideInAndBackReturnsToTheMenu()
+    {
+        _game.ClickButtonCredits();
+        Assert.Null(GameObject.Find("MenuPanel"));
+        GameScene.Play(3.1f);
+        Assert.True(Camera.main.transform.position == new Vector3(-14.6f, 2.2f, -10));
+        Assert.Equal(3.3f, Camera.main.orthographicSize, 3);
+        Assert.Equal(1, GameObject.Find("CreditsImage").GetComponent<SpriteRenderer>().color.a);
+        Assert.NotNull(GameObject.Find("CreditsPanel"));
+
+        _game.ClickButtonBack();
+        Assert.Null(GameObject.Find("BackButton"));
+        GameScene.Play(3.1f);
+        Assert.True(Camera.main.transform.position == new Vector3(-4.8f, -5.9f, -10));
+        Assert.NotNull(GameObject.Find("MenuPanel"));
+        Assert.Null(GameObject.Find("CreditsPanel"));
+    }
+
+    [Fact]
+    public void QuitEndsTheGame()
+    {
+        _game.ClickButtonQuit();
+        Assert.True(Engine.QuitRequested);
+    }
+
     [Fact]
     public void StartCountsDownWhileTheCameraGlidesThenPlays()
     {
@@ -63,7 +132,7 @@ public class PlayTests
 
         GameScene.Play(0.3f);
         Assert.Equal("Score: <#5de381>0", Text("ScoreText"));
-        Assert.Equal("hearts_3", GameObject.Find("HealthPanel").GetComponent<Image>().sprite.name);
+        Assert.Equal("hearts_3", Sprite("HealthPanel"));
         Assert.Single(All("Enemy"));
         GameScene.Play(1);
         Assert.Null(GameObject.Find("StartingText"));
@@ -96,7 +165,7 @@ public class PlayTests
 
         GameScene.Play(3);
         Assert.False(enemy);
-        Assert.Equal("hearts_2", GameObject.Find("HealthPanel").GetComponent<Image>().sprite.name);
+        Assert.Equal("hearts_2", Sprite("HealthPanel"));
         Assert.Equal("You have been buzzed", Text("WarningText"));
     }
 
@@ -109,7 +178,7 @@ public class PlayTests
         Click();
         GameObject bubble = GameObject.Find("Bubble");
         Assert.True(Vector3.Distance(bubble.transform.position, GameObject.Find("ShootLoc").transform.position) < 0.1f);
-        Assert.Equal("light_bubble_default_1", GameObject.Find("Bubble20").GetComponent<Image>().sprite.name);
+        Assert.Equal("light_bubble_default_1", Sprite("Bubble20"));
         GameScene.Play(0.6f);
         Assert.Null(GameObject.Find("Bubble20"));
         GameScene.Play(3);
@@ -188,25 +257,6 @@ public class PlayTests
         Assert.Equal("Score: <#5de381>500", Text("ScoreText"));
     }
 
-    // A hold of 0.6 s released on the first enemy; returns the bubble fired
-    private static GameObject HoldAndRelease()
-    {
-        Input.SetMouseButton(0, true);
-        GameScene.Play(0.6f);
-        Aim(GameObject.Find("Enemy"));
-        Input.SetMouseButton(0, false);
-        Engine.Step(GameScene.FrameTime);
-        return GameObject.Find("Bubble");
-    }
-
-    private static void PlayWhile(GameObject obj)
-    {
-        for (int i = 0; i < 300 && obj; i++)
-        {
-            Engine.Step(GameScene.FrameTime);
-        }
-    }
-
     [Fact]
     public void LosingTheLastHeartEndsTheGameAndKeepsTheRecord()
     {
@@ -214,7 +264,7 @@ public class PlayTests
         Aim(GameObject.Find("Enemy"));
         Click();
         GameScene.Play(13);
-        Assert.Equal("hearts_1", GameObject.Find("HealthPanel").GetComponent<Image>().sprite.name);
+        Assert.Equal("hearts_1", Sprite("HealthPanel"));
 
         GameScene.Play(3);
         Assert.NotNull(GameObject.Find("MenuPanel"));
@@ -223,6 +273,15 @@ public class PlayTests
         Assert.Null(GameObject.Find("HealthPanel"));
         GameScene.Play(5);
         Assert.Empty(All("Enemy"));
+
+        // The menu is back as at start-up, and so is the next game
+        string sprite = Sprite("MainMenu");
+        GameScene.Play(0.1f);
+        Assert.NotEqual(sprite, Sprite("MainMenu"));
+        Assert.Equal(0.63f, GameObject.Find("MenuPanelBackground").GetComponent<Image>().color.a);
+        StartPlaying();
+        Assert.All(Enumerable.Range(1, 20), i => Assert.NotNull(GameObject.Find($"Bubble{i}")));
+        Assert.Equal("Score: <#5de381>0", Text("ScoreText"));
     }
 
     [Fact]
