@@ -191,6 +191,7 @@ public class GameManager : MonoBehaviour
         _heavyBubbleSprite = Resources.Load<Sprite>($"Sprites/Bubbles/heavyBubble");
 
         SetupMainMenu();
+        StartCoroutine(UpdateDebugText());
     }
 
     private void SetupMainMenu()

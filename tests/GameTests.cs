@@ -285,6 +285,18 @@ public class GameTests
     }
 
     [Fact]
+    public void DebugTextFollowsTheGame()
+    {
+        StartPlaying();
+        Assert.Contains("Spawn Speed: <color=yellow>2.95</color>", Text("DebugText"));
+        Assert.Contains("Health: <color=red>3</color>", Text("DebugText"));
+        Assert.Contains("Bullets: <color=yellow>20/20</color>", Text("DebugText"));
+        Click();
+        GameScene.Play(0.1f);
+        Assert.Contains("Bullets: <color=yellow>19/20</color>", Text("DebugText"));
+    }
+
+    [Fact]
     public void WarningRisesFadesAndIsRemoved()
     {
         StartPlaying();
