@@ -199,6 +199,22 @@ public class GameTests
     }
 
     [Fact]
+    public void SecondBubbleOnAPoppedEnemyScoresNothing()
+    {
+        StartPlaying();
+        GameObject enemy = GameObject.Find("Enemy");
+        Aim(enemy);
+        Click();
+        GameScene.Play(0.2f);
+        Aim(enemy);
+        Click();
+        GameScene.Play(3.5f);
+        Assert.False(enemy);
+        Assert.Empty(All("Bubble"));
+        Assert.Equal("Score: <#5de381>100", Text("ScoreText"));
+    }
+
+    [Fact]
     public void EmptyClipFiresNothingUntilReloaded()
     {
         StartPlaying();
