@@ -92,17 +92,8 @@ namespace UnityEngine
             _components.Add(component);
         }
 
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject obj in Engine.ActiveObjects())
-            {
-                if (obj.name == name)
-                {
-                    return obj;
-                }
-            }
-            return null;
-        }
+        // An active object of the scene
+        public static GameObject Find(string name) => Engine.ActiveObjects().FirstOrDefault(obj => obj.name == name);
 
         public void SetActive(bool value)
         {
