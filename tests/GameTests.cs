@@ -43,6 +43,12 @@ public class GameTests
         Input.mousePosition = Camera.main.WorldToScreenPoint(target.transform.position);
     }
 
+    private static void Shoot(GameObject target)
+    {
+        Aim(target);
+        Click();
+    }
+
     private static void RightClick()
     {
         Input.SetMouseButton(1, true);
@@ -174,8 +180,7 @@ public class GameTests
     {
         StartPlaying();
         GameObject enemy = GameObject.Find("Enemy");
-        Aim(enemy);
-        Click();
+        Shoot(enemy);
         GameObject bubble = GameObject.Find("Bubble");
         Assert.True(Vector3.Distance(bubble.transform.position, GameObject.Find("ShootLoc").transform.position) < 0.1f);
         Assert.Equal("light_bubble_default_1", Sprite("Bubble20"));
@@ -203,11 +208,9 @@ public class GameTests
     {
         StartPlaying();
         GameObject enemy = GameObject.Find("Enemy");
-        Aim(enemy);
-        Click();
+        Shoot(enemy);
         GameScene.Play(0.2f);
-        Aim(enemy);
-        Click();
+        Shoot(enemy);
         GameScene.Play(3.5f);
         Assert.False(enemy);
         Assert.Empty(All("Bubble"));
@@ -247,8 +250,7 @@ public class GameTests
         StartPlaying();
         GameObject hard = GameObject.Find("Enemy");
         Assert.StartsWith("enemy2_", hard.GetComponent<SpriteRenderer>().sprite.name);
-        Aim(hard);
-        Click();
+        Shoot(hard);
         GameScene.Play(3);
         Assert.Equal("Score: <#5de381>200", Text("ScoreText"));
         Assert.Single(All("HeavyBubble"));
@@ -277,8 +279,7 @@ public class GameTests
     public void LosingTheLastHeartEndsTheGameAndKeepsTheRecord()
     {
         StartPlaying();
-        Aim(GameObject.Find("Enemy"));
-        Click();
+        Shoot(GameObject.Find("Enemy"));
         GameScene.Play(13);
         Assert.Equal("hearts_1", Sprite("HealthPanel"));
 
