@@ -52,9 +52,8 @@ public class BubbleBehavior : MonoBehaviour
     {
         //increment time bubble lasts, if it lasts too long will destroy
         _timeAlive += Time.deltaTime;
-        // The five-second limit also applies while attached, so it can cut a pop short and skip
-        // destroying the enemy.
-        if (_timeAlive > 5)
+        // An attached bubble is left to finish its pop, which destroys it.
+        if (_timeAlive > 5 && !_isAttached)
         {
             Destroy(gameObject);
             return;
@@ -75,8 +74,8 @@ public class BubbleBehavior : MonoBehaviour
             // The heading is stored so that the bubble keeps flying this way once its target is
             // gone.
             _lastDirection = (_target.transform.position - transform.position).normalized;
-            // This stays true on every frame that the bubble sits within 0.1 of the enemy.
-            if (Vector3.Distance(transform.position, _target.transform.position) < 0.1f)
+            // The bubble stays within 0.1 of the enemy, so only the first such frame starts the pop.
+            if (!_isAttached && Vector3.Distance(transform.position, _target.transform.position) < 0.1f)
             {
                 EnemyBehavior enemyBehavior;
                 if (_target.TryGetComponent(out enemyBehavior))

@@ -33,9 +33,8 @@ public class WarningLogic : MonoBehaviour
         _rectTransform.localPosition += new Vector3(0, speed, 0);
 
         float a = _tmp.color.a;
-        // Alpha drops a fixed 0.005 * _aliveSpeed per frame, not per second, so fade time depends
-        // on frame rate; at 1 it takes 200 frames from full opacity.
-        _color.a = a - 0.005f * _aliveSpeed;
+        // Alpha drops 0.3 * _aliveSpeed per second; at 1 it takes 3.3 s from full opacity.
+        _color.a = a - 0.3f * _aliveSpeed * Time.deltaTime;
 
         if (_color.a <= 0)
         {

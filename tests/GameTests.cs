@@ -186,7 +186,16 @@ public class GameTests
         Assert.Equal("light_bubble_default_1", Sprite("Bubble20"));
         GameScene.Play(0.6f);
         Assert.Null(GameObject.Find("Bubble20"));
-        GameScene.Play(3);
+        // Long frames once the pop has begun still score the enemy once
+        while (bubble.GetComponent<SpriteRenderer>().sprite.name.StartsWith("bubble"))
+        {
+            Engine.Step(GameScene.FrameTime);
+        }
+        GameScene.Play(0.05f);
+        for (int i = 0; i < 10; i++)
+        {
+            Engine.Step(0.1f);
+        }
         Assert.False(enemy);
         Assert.False(bubble);
         Assert.Equal("Score: <#5de381>100", Text("ScoreText"));
