@@ -186,8 +186,8 @@ public class GameTests
         Assert.Equal("light_bubble_default_1", Sprite("Bubble20"));
         GameScene.Play(0.6f);
         Assert.Null(GameObject.Find("Bubble20"));
-        // Long frames once the pop has begun still score the enemy once
-        while (bubble.GetComponent<SpriteRenderer>().sprite.name.StartsWith("bubble"))
+        // A few frames within reach of the enemy, then long frames, still score it once
+        for (int i = 0; i < 300 && bubble.GetComponent<SpriteRenderer>().sprite.name.StartsWith("bubble"); i++)
         {
             Engine.Step(GameScene.FrameTime);
         }
