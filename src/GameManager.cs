@@ -405,15 +405,15 @@ public class GameManager : MonoBehaviour
 
                 _mainCamera.transform.position = new Vector3(x, y, -10);
                 
-                var z = Mathf.Lerp(_creditsCameraSize, _startCameraSize, progress);
-                _mainCamera.orthographicSize = z;
+                var size = Mathf.Lerp(_creditsCameraSize, _startCameraSize, progress);
+                _mainCamera.orthographicSize = size;
                 
                 var opacity = Mathf.Lerp(0, 0.23f, progress);
                 bubblesImage.color = new Color(1, 0.795f, 0.984f, opacity);
                 bubblesImage2.color = new Color(1, 1, 1, opacity);
                 
-                var opacity2 = Mathf.Lerp(0f, 0.63f, progress);
-                imageBg.color = new Color(0, 0, 0, opacity2);
+                var backgroundOpacity = Mathf.Lerp(0f, 0.63f, progress);
+                imageBg.color = new Color(0, 0, 0, backgroundOpacity);
 
                 var opacityCredits = Mathf.Lerp(1f, 0f, progress);
                 _creditsSprite.color = new Color(1, 1, 1, opacityCredits);
@@ -448,15 +448,15 @@ public class GameManager : MonoBehaviour
 
             _mainCamera.transform.position = new Vector3(x, y, -10);
             
-            var z = Mathf.Lerp(_startCameraSize, _creditsCameraSize, progress);
-            _mainCamera.orthographicSize = z;
+            var size = Mathf.Lerp(_startCameraSize, _creditsCameraSize, progress);
+            _mainCamera.orthographicSize = size;
             
             var opacity = Mathf.Lerp(0.23f, 0f, progress);
             bubblesImage.color = new Color(1, 0.795f, 0.984f, opacity);
             bubblesImage2.color = new Color(1, 1, 1, opacity);
             
-            var opacity2 = Mathf.Lerp(0.63f, 0f, progress);
-            imageBg.color = new Color(0, 0, 0, opacity2);
+            var backgroundOpacity = Mathf.Lerp(0.63f, 0f, progress);
+            imageBg.color = new Color(0, 0, 0, backgroundOpacity);
 
             var opacityCredits = Mathf.Lerp(0f, 1f, progress);
             _creditsSprite.color = new Color(1, 1, 1, opacityCredits);
@@ -482,7 +482,7 @@ public class GameManager : MonoBehaviour
         _gameState = GameState.Starting;
         
         float progress = 0;
-        string stTx = "3";
+        string startingText = "3";
         
         Image bubblesImage = _canvas.transform.Find("MainMenu").GetComponent<Image>();
         Image bubblesImage2 = _canvas.transform.Find("MainMenu2").GetComponent<Image>();
@@ -500,28 +500,28 @@ public class GameManager : MonoBehaviour
             // shows after about 0.9 s and 1 after about 2.1 s.
             if (progress > 0.3f)
             {
-                stTx = "2";
+                startingText = "2";
             }
 
             if (progress > 0.7f)
             {
-                stTx = "1";
+                startingText = "1";
             }
             
-            startingTMP.text = stTx;
+            startingTMP.text = startingText;
 
             var x = Mathf.Lerp(_startCameraPosition.x, 0, progress);
             var y = Mathf.Lerp(_startCameraPosition.y, 0, progress);
             var targetOpacity = Mathf.Lerp(0.23f, 0f, progress);
             bubblesImage.color = new Color(1, 0.795f, 0.984f, targetOpacity);
             bubblesImage2.color = new Color(1, 1, 1, targetOpacity);
-            var opacity2 = Mathf.Lerp(0.63f, 0f, progress);
-            imageBg.color = new Color(0, 0, 0, opacity2);
+            var backgroundOpacity = Mathf.Lerp(0.63f, 0f, progress);
+            imageBg.color = new Color(0, 0, 0, backgroundOpacity);
             
             _mainCamera.transform.position = new Vector3(x, y, -10);
             
-            var z = Mathf.Lerp(_startCameraSize, 5, progress);
-            _mainCamera.orthographicSize = z;
+            var size = Mathf.Lerp(_startCameraSize, 5, progress);
+            _mainCamera.orthographicSize = size;
 
             progress += (Time.deltaTime / 3);
             
@@ -808,11 +808,11 @@ public class GameManager : MonoBehaviour
             _bullets--;
             StartCoroutine(TakeAwayBullet());
 
-            Vector3 v2 = _mainCamera.ScreenToWorldPoint(Input.mousePosition);
+            Vector3 mouseWorldPosition = _mainCamera.ScreenToWorldPoint(Input.mousePosition);
             
             // A zero-direction raycast acts as a point test at the cursor, so only a collider
             // under the mouse counts as a target.
-            RaycastHit2D hit = Physics2D.Raycast(v2, Vector3.zero);
+            RaycastHit2D hit = Physics2D.Raycast(mouseWorldPosition, Vector3.zero);
             GameObject targetEnemy = null;
             if (hit.collider != null)
             {
@@ -845,8 +845,8 @@ public class GameManager : MonoBehaviour
                 {
                     // The camera sits at z = -10, so the world point is flattened onto the sprite
                     // plane before being used as a free-flight target.
-                    v2.z = 0;
-                    bubbleBehavior.Setup(v2, _bubbleIdleAnimation);
+                    mouseWorldPosition.z = 0;
+                    bubbleBehavior.Setup(mouseWorldPosition, _bubbleIdleAnimation);
                 }
             }
 
