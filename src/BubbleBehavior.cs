@@ -18,7 +18,7 @@ public class BubbleBehavior : MonoBehaviour
 
     private bool _isAttached = false;
 
-    private float _popAnimationSprite = 0.08f;
+    private float _popSpriteDuration = 0.08f;
 
     private bool _isHeavyBubble = false;
 
@@ -124,7 +124,7 @@ public class BubbleBehavior : MonoBehaviour
         {
             spriteRend.sprite = _popAnimations[count];
             // The pop lasts sprite count × 0.08 s, so six sprites take 0.48 s.
-            yield return new WaitForSeconds(_popAnimationSprite);
+            yield return new WaitForSeconds(_popSpriteDuration);
             count++;
         } while (count != _popAnimations.Count);
 

@@ -74,8 +74,8 @@ public class GameManager : MonoBehaviour
     private List<Sprite> _enemy1IdleAnimations;
     private List<Sprite> _enemy2IdleAnimations;
 
-    private IEnumerator _MainScreenBubbles1;
-    private IEnumerator _MainScreenBubbles2;
+    private IEnumerator _mainScreenBubblesRoutine1;
+    private IEnumerator _mainScreenBubblesRoutine2;
 
     private TMP_Text _debugTMP;
     private IEnumerator _spawnEnemies;
@@ -243,10 +243,10 @@ public class GameManager : MonoBehaviour
 
         // Each iterator instance can run only once and ends when play starts, so each menu gets
         // new ones.
-        _MainScreenBubbles1 = PlayingBubbles();
-        _MainScreenBubbles2 = PlayingBubbles2();
-        StartCoroutine(_MainScreenBubbles1);
-        StartCoroutine(_MainScreenBubbles2);
+        _mainScreenBubblesRoutine1 = PlayingBubbles();
+        _mainScreenBubblesRoutine2 = PlayingBubbles2();
+        StartCoroutine(_mainScreenBubblesRoutine1);
+        StartCoroutine(_mainScreenBubblesRoutine2);
         _enemies = new List<GameObject>();
     }
 
