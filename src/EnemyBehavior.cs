@@ -36,7 +36,7 @@ public class EnemyBehavior : MonoBehaviour
     private void Start()
     {
         // ScalingUp overwrites this at its next tick.
-        transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
+        transform.localScale = new Vector3(_minScale, _minScale, _minScale);
     }
 
     private void Update()

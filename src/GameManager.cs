@@ -124,8 +124,8 @@ public class GameManager : MonoBehaviour
         _mainCamera = Camera.main;
         
         GameObject weapon = GameObject.Find("Weapon");
-        _shootLoc = weapon.transform.Find("ShootLoc").transform;
-        _heavyBulletsLoc = weapon.transform.Find("HeavyBubblesLocations").transform;
+        _shootLoc = weapon.transform.Find("ShootLoc");
+        _heavyBulletsLoc = weapon.transform.Find("HeavyBubblesLocations");
         _screenSize = new Vector3(Screen.width / 2, Screen.height / 2);
 
         // Stored so StopGame can stop the same instance that StartGame started.
@@ -138,14 +138,14 @@ public class GameManager : MonoBehaviour
         {
             List<Vector3> points = new List<Vector3>();
             
-            foreach (Transform point in child.transform)
+            foreach (Transform point in child)
             {
                 points.Add(point.position);
             }
             
             // Path start positions are keys, so two spawn parents at the same position make Add
             // throw.
-            _paths.Add(child.transform.position, points);
+            _paths.Add(child.position, points);
         }
         
         // The marker objects are only read for their positions, which are copied into _paths
@@ -188,7 +188,7 @@ public class GameManager : MonoBehaviour
         {
             _mainScreenBubbles2.Add(Resources.Load<Sprite>($"Sprites/MainMenu2/bubble_{i}"));
         }
-        _heavyBubbleSprite = Resources.Load<Sprite>($"Sprites/Bubbles/heavyBubble");
+        _heavyBubbleSprite = Resources.Load<Sprite>("Sprites/Bubbles/heavyBubble");
 
         SetupMainMenu();
         StartCoroutine(UpdateDebugText());
