@@ -67,9 +67,9 @@ public class GameTests
         return GameObject.Find("Bubble");
     }
 
-    private static void PlayWhile(GameObject obj)
+    private static void PlayWhile(System.Func<bool> condition)
     {
-        for (int i = 0; i < 300 && obj; i++)
+        for (int i = 0; i < 300 && condition(); i++)
         {
             Engine.Step(GameScene.FrameTime);
         }
@@ -187,10 +187,7 @@ public class GameTests
         GameScene.Play(0.6f);
         Assert.Null(GameObject.Find("Bubble20"));
         // A few frames within reach of the enemy, then long frames, still score it once
-        for (int i = 0; i < 300 && bubble.GetComponent<SpriteRenderer>().sprite.name.StartsWith("bubble"); i++)
-        {
-            Engine.Step(GameScene.FrameTime);
-        }
+        PlayWhile(() => bubble.GetComponent<SpriteRenderer>().sprite.name.StartsWith("bubble"));
         GameScene.Play(0.05f);
         for (int i = 0; i < 10; i++)
         {
@@ -270,7 +267,7 @@ public class GameTests
         GameObject bubble = HoldAndRelease();
         Assert.Equal(0.55f, bubble.GetComponent<SpriteRenderer>().color.r);
         Assert.Empty(All("HeavyBubble"));
-        PlayWhile(bubble);
+        PlayWhile(() => bubble);
         Assert.Empty(All("Enemy"));
         Assert.Equal("Score: <#5de381>400", Text("ScoreText"));
 
@@ -279,7 +276,7 @@ public class GameTests
         GameObject other = All("Enemy").Last();
         bubble = HoldAndRelease();
         Assert.Equal(1, bubble.GetComponent<SpriteRenderer>().color.r);
-        PlayWhile(bubble);
+        PlayWhile(() => bubble);
         Assert.True(other);
         Assert.Equal("Score: <#5de381>500", Text("ScoreText"));
     }
